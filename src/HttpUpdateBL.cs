@@ -453,7 +453,7 @@ namespace HttpUpdate
                 {
                     _patchInfoList[j].ApplyJudgeConditionMatch = RuleFactory.Instance.CheckCondition(_patchInfoList[j].ApplyJudgeCondition, localJudgeVersionPath, PatchCategory.CONTACT);
 
-                    if ((_patchInfoList[j].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Unknown) || (_patchInfoList[j].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.True))
+                    if ((_patchInfoList[j].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Null) || (_patchInfoList[j].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.True))
                     {
                         ret = true;
                     }

@@ -1,12 +1,12 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using VAIOCare.Utilities.VCUtilities;
-using VAIOCareToolkit.App;
-using VAIOCareToolkit.KnownPath;
-using VAIOCareToolkit.PubSub;
+using PELVOVANCare.Utilities.VCUtilities;
+using PELVOVANCareToolkit.App;
+using PELVOVANCareToolkit.KnownPath;
+using PELVOVANCareToolkit.PubSub;
 using UpdateCheckAPI;
-using VAIOCareToolkit.APIs;
+using PELVOVANCareToolkit.APIs;
 
 namespace HttpUpdate
 {

@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
-using VAIOCare.Utilities.KeyUtilities;
+using PELVOVANCare.Utilities.KeyUtilities;
 
 
 namespace HttpUpdate.ManualUpdate

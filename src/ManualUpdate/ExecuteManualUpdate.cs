@@ -5,9 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using HttpUpdate.ManualUpdate.RuleManager;
-using VAIOCareToolkit.APIs;
-using VAIOCareToolkit.App.AppCore;
-using VAIOCareToolkit.Metrics;
+using PELVOVANCareToolkit.APIs;
+using static PELVOVANCareToolkit.App.AppCore;
+using PELVOVANCareToolkit.Metrics;
 
 
 namespace HttpUpdate.ManualUpdate

@@ -1,9 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using VAIOCareToolkit.APIs;
-using VAIOCareToolkit.App.AppCore;
-using VAIOCareToolkit.Localization;
+using PELVOVANCareToolkit.APIs;
+using static PELVOVANCareToolkit.App.AppCore;
+using PELVOVANCareToolkit.Localization;
 
 namespace HttpUpdate.ManualUpdate
 {

@@ -20,7 +20,7 @@ namespace HttpUpdate.ManualUpdate
 
             configurationManager.LoadConfigurationFile(localXml);
 
-            Dictionary<string, string> retDic = configurationManager.GetPelvovanBaseServer();
+            Dictionary<string, string> retDic = configurationManager.GetVaioBaseServer();
 
             string url = string.Empty;
             if (retDic != null && retDic.Count != 0)
@@ -81,9 +81,9 @@ namespace HttpUpdate.ManualUpdate
                 retPatchList[i].ApplyConditionMatch = RuleFactory.Instance.CheckCondition(retPatchList[i].ApplyCondition, null, patchCategory);
                 retPatchList[i].ApplyJudgeConditionMatch = RuleFactory.Instance.CheckCondition(retPatchList[i].ApplyJudgeCondition, null, patchCategory);
 
-                if ((retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.Unknown && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Unknown) ||
-                    (retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.Unknown && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.False) ||
-                    (retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.True && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Unknown) ||
+                if ((retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.Null && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Null) ||
+                    (retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.Null && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.False) ||
+                    (retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.True && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.Null) ||
                     (retPatchList[i].ApplyConditionMatch == RuleFactory.DownloadConditionState.True && retPatchList[i].ApplyJudgeConditionMatch == RuleFactory.DownloadConditionState.False))
                 {
                     retPatchList[i].NeedToDownload = true;

@@ -1,11 +1,11 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using VAIOCare.Utilities.VCUtilities;
-using VAIOCareToolkit.APIs;
-using VAIOCareToolkit.App.AppCore;
-using VAIOCareToolkit.LanguageMappingMgr;
-using VAIOCareToolkit.Localization;
+using PELVOVANCare.Utilities.VCUtilities;
+using PELVOVANCareToolkit.APIs;
+using static PELVOVANCareToolkit.App.AppCore;
+using PELVOVANCareToolkit.LanguageMappingMgr;
+using PELVOVANCareToolkit.Localization;
 
 namespace HttpUpdateBL.ManualUpdate
 {

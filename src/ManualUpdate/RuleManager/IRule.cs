@@ -1,4 +1,4 @@
-using VAIOCareToolkit.APIs;
+using PELVOVANCareToolkit.APIs;
 
 namespace HttpUpdate.ManualUpdate.RuleManager
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using VAIOCareToolkit.APIs;
+using PELVOVANCareToolkit.APIs;
 
 namespace HttpUpdate.ManualUpdate.RuleManager
 {
@@ -36,11 +36,11 @@ namespace HttpUpdate.ManualUpdate.RuleManager
       var versionFilePath = string.Empty;
       if (patchCategory == PatchCategory.LocalSiteContactXML)
       {
-        versionFilePath = @"langregion\\" + LocalInfo.GetLocalRegion() + @"\\version.txt";
+        versionFilePath = @"langregion\" + LocalInfo.GetLocalRegion() + @"\version.txt";
       }
       else
       {
-        versionFilePath = @"Documentation\\VAIO User Guide\\" + LocalInfo.GetLocalRegion() + @"\\version.txt";
+        versionFilePath = @"Documentation\VAIO User Guide\" + LocalInfo.GetLocalRegion() + @"\version.txt";
       }
       var specifiedVersionFilePath = this.Information.Param1;
       if (!versionFilePath.ToUpperInvariant().Equals(specifiedVersionFilePath.ToUpperInvariant()))

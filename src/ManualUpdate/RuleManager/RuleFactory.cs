@@ -1,7 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using VAIOCareToolkit.APIs;
+using PELVOVANCareToolkit.APIs;
 
 namespace HttpUpdate.ManualUpdate.RuleManager
 {
