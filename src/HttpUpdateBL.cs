@@ -222,6 +222,7 @@ namespace HttpUpdate
                     if (this.downloadFinishEvent.WaitOne())
                     {
                         // Start download
+                        this.downloadSycnEvent.Reset(); // another caller's download may have set it
                         _downloadManager.Download(_patchList.ToList());
                         this.downloadFinishEvent.Reset();
                     }

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the plug-in the way its host does: bash stubs/run.sh
+# Starts the plug-in the way its host does: bash stubs/run.sh; the contact module's part: bash stubs/run.sh contact
 # Builds, lays the sample data (run/) and the registry value DeployManualContents where they are not there
 # yet, serves the update server's files on 127.0.0.1:$PELVOVAN_PORT (default 8765), runs the Host with
 # MONO_IOMAP=all and the OS stand-in, then stops the server.
