@@ -242,6 +242,11 @@ namespace HttpUpdate.ManualUpdate
     {
       if (disposing)
       {
+        if (this.dm != null)
+        {
+          this.dm.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
+        }
+
         this.downloadSycnEvent.Close();        
       }
     }

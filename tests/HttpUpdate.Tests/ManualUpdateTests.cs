@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using HttpUpdate.ManualUpdate;
 using PELVOVANCareToolkit.APIs;
 using PELVOVANCareToolkit.App;
 using PELVOVANCareToolkit.Plugins;
@@ -44,6 +46,17 @@ namespace HttpUpdate.Tests
             Assert.Equal(before + 1, reloads);
             Assert.False(Directory.Exists(TestData.Manual + "/UnzippedFiles"));
             Assert.False(File.Exists(TestData.Manual + "/Patch.zip"));
+        }
+
+        [Fact]
+        public void ApplyUpdateFinishesAfterAnotherManualUpdateWasDisposed()
+        {
+            new ExecuteManualUpdate().Dispose();
+            TestData.LayManualUpdate("vr261214");
+
+            var apply = Task.Run(() => Update.ApplyUpdate(PatchCategory.VAIOCARE));
+
+            Assert.True(apply.Wait(TimeSpan.FromSeconds(30)) && apply.Result);
         }
 
         [Fact]
