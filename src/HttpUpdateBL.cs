@@ -171,6 +171,7 @@ namespace HttpUpdate
                             unZip.StartInfo.UseShellExecute = false;
                             unZip.Start();
                             unZip.WaitForExit();
+                            unZip.Dispose();
                             ret = true;
                         }
                     }
@@ -222,7 +223,7 @@ namespace HttpUpdate
                     if (this.downloadFinishEvent.WaitOne())
                     {
                         // Start download
-                        this.downloadSycnEvent.Reset(); // another caller's download may have set it
+                        this.downloadSycnEvent.Reset(); // another caller's download or a failed call may have set it
                         _downloadManager.Download(_patchList.ToList());
                         this.downloadFinishEvent.Reset();
                     }
@@ -475,7 +476,13 @@ namespace HttpUpdate
         {
             if (disposing)
             {
+                if (_downloadManager != null)
+                {
+                    _downloadManager.DownLoadCompleted -= DownLoadComplete_EventHandler;
+                }
+
                 downloadSycnEvent.Close();
+                downloadFinishEvent.Close();
             }
         }
         #endregion Dispose

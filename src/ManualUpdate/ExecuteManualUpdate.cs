@@ -165,6 +165,7 @@ namespace HttpUpdate.ManualUpdate
                             unZipProcess.StartInfo.UseShellExecute = false;                            
                             unZipProcess.Start();
                             unZipProcess.WaitForExit();
+                            unZipProcess.Dispose();
                           }
                         }
                       }                      
