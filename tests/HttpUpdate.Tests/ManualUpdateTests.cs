@@ -49,14 +49,15 @@ namespace HttpUpdate.Tests
         }
 
         [Fact]
-        public void ApplyUpdateFinishesAfterAnotherManualUpdateWasDisposed()
+        public async Task ApplyUpdateFinishesAfterAnotherManualUpdateWasDisposed()
         {
             new ExecuteManualUpdate().Dispose();
             TestData.LayManualUpdate("vr261214");
 
             var apply = Task.Run(() => Update.ApplyUpdate(PatchCategory.VAIOCARE));
 
-            Assert.True(apply.Wait(TimeSpan.FromSeconds(30)) && apply.Result);
+            Assert.Same(apply, await Task.WhenAny(apply, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.True(await apply);
         }
 
         [Fact]
