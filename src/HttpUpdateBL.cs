@@ -34,7 +34,7 @@ namespace HttpUpdate
         private string _downloadPath = string.Empty;
         private string _desPathLocalSite = string.Empty;
         private Collection<Patch> _patchList = new Collection<Patch>();
-        private EventWaitHandle downloadSycnEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+        private EventWaitHandle downloadSyncEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
         private EventWaitHandle downloadFinishEvent = new EventWaitHandle(true, EventResetMode.AutoReset);
 
         #endregion Fields
@@ -223,18 +223,18 @@ namespace HttpUpdate
                     if (this.downloadFinishEvent.WaitOne())
                     {
                         // Start download
-                        this.downloadSycnEvent.Reset(); // another caller's download or a failed call may have set it
+                        this.downloadSyncEvent.Reset(); // another caller's download or a failed call may have set it
                         _downloadManager.Download(_patchList.ToList());
                         this.downloadFinishEvent.Reset();
                     }
                     // Wait for download
-                    this.downloadSycnEvent.WaitOne();
+                    this.downloadSyncEvent.WaitOne();
                     downloadFinishEvent.Set();
                 }
                 catch
                 {
                     // Stop waiting
-                    this.downloadSycnEvent.Set();
+                    this.downloadSyncEvent.Set();
                     this.downloadFinishEvent.Set();
                 }
             }
@@ -440,7 +440,7 @@ namespace HttpUpdate
             
             ChangeBack(installedPatchList);
 
-            this.downloadSycnEvent.Set();
+            this.downloadSyncEvent.Set();
         }
 
         private bool ShouldMoveFile()
@@ -481,7 +481,7 @@ namespace HttpUpdate
                     _downloadManager.DownLoadCompleted -= DownLoadComplete_EventHandler;
                 }
 
-                downloadSycnEvent.Close();
+                downloadSyncEvent.Close();
                 downloadFinishEvent.Close();
             }
         }

@@ -63,14 +63,14 @@ namespace HttpUpdate
                 return;
             }
 
-            var manualUpare = AppCore.ApplicationService.GetInstanceOf<IManualUpdateManager>();
-            if (manualUpare == null || !manualUpare.IsPreinstall() || !manualUpare.IsManualVersionExist())
+            var manualUpdateManager = AppCore.ApplicationService.GetInstanceOf<IManualUpdateManager>();
+            if (manualUpdateManager == null || !manualUpdateManager.IsPreinstall() || !manualUpdateManager.IsManualVersionExist())
             {
                 return;
             }
 
-            var obj_component = AppCore.ApplicationService.GetInstanceOf<IHttpUpdate>();
-            if (obj_component == null)
+            var httpUpdate = AppCore.ApplicationService.GetInstanceOf<IHttpUpdate>();
+            if (httpUpdate == null)
             {
                 return;
             }
@@ -78,7 +78,7 @@ namespace HttpUpdate
             bool bUpdateResult = GetUpdateResult();
             if (!bUpdateResult)
             {
-                DoUpdate(obj_component);
+                DoUpdate(httpUpdate);
                 return;
             }
 
@@ -99,7 +99,7 @@ namespace HttpUpdate
 
             if (bJudge)
             {
-                DoUpdate(obj_component);
+                DoUpdate(httpUpdate);
             }
         }
 
@@ -317,9 +317,9 @@ namespace HttpUpdate
             dateTime = DateTime.Now;
             try
             {
-                var objReader1 = new StreamReader(csupTxtPath, System.Text.Encoding.Default);
-                var strTime = objReader1.ReadToEnd();
-                objReader1.Close();
+                var reader = new StreamReader(csupTxtPath, System.Text.Encoding.Default);
+                var strTime = reader.ReadToEnd();
+                reader.Close();
                 if (!string.IsNullOrEmpty(strTime) && DateTime.TryParse(strTime, out dateTime))
                 {
                     ret = true;

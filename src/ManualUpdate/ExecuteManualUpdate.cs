@@ -20,11 +20,11 @@ namespace HttpUpdate.ManualUpdate
     private readonly string extractPath = string.Empty;      
     private readonly string desPathLocalSite = string.Empty;
     private readonly string desPathLocalFolder = string.Empty;
-    private EventWaitHandle downloadSycnEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
+    private EventWaitHandle downloadSyncEvent = new EventWaitHandle(false, EventResetMode.AutoReset);
     private Collection<PatchInfo> patchInfoList;
 
     //Using a IDownloadManager definition for download
-    private IDownloadManager dm;
+    private IDownloadManager downloadManager;
 
     public ExecuteManualUpdate()
     {
@@ -37,21 +37,21 @@ namespace HttpUpdate.ManualUpdate
       this.desPathLocalFolder = basePath + @"\Sony Corporation\VAIO Care\UpdatedManual\VAIO User Guide";
       this.patchInfoList = new Collection<PatchInfo>();
 
-      this.dm = ApplicationService.GetInstanceOf<IDownloadManager>();
-      if (this.dm != null)
+      this.downloadManager = ApplicationService.GetInstanceOf<IDownloadManager>();
+      if (this.downloadManager != null)
       {
-        this.dm.DownLoadCompleted += this.DownLoadComplete_EventHandler;
+        this.downloadManager.DownLoadCompleted += this.DownLoadComplete_EventHandler;
       }    
     }
 
     // Destructor
     ~ExecuteManualUpdate()
     {
-      if (this.dm != null)
+      if (this.downloadManager != null)
       {
         try
         {
-          this.dm.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
+          this.downloadManager.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
         }
         catch
         {
@@ -119,12 +119,12 @@ namespace HttpUpdate.ManualUpdate
 
                 MetricsController.LogItem("ManualUpdate", "Download", "Start");
 
-                if (this.dm != null)
+                if (this.downloadManager != null)
                 {
-                  this.dm.Download(normPatch.ToList());
+                  this.downloadManager.Download(normPatch.ToList());
 
                   // Wait downloading result.
-                  this.downloadSycnEvent.WaitOne();
+                  this.downloadSyncEvent.WaitOne();
                 }
                 else
                 {
@@ -243,12 +243,12 @@ namespace HttpUpdate.ManualUpdate
     {
       if (disposing)
       {
-        if (this.dm != null)
+        if (this.downloadManager != null)
         {
-          this.dm.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
+          this.downloadManager.DownLoadCompleted -= this.DownLoadComplete_EventHandler;
         }
 
-        this.downloadSycnEvent.Close();        
+        this.downloadSyncEvent.Close();        
       }
     }
 
@@ -319,7 +319,7 @@ namespace HttpUpdate.ManualUpdate
       ChangeBack(normPatch);
 
       // Notify that callback event raised.
-      this.downloadSycnEvent.Set();
+      this.downloadSyncEvent.Set();
     }
 
     private Collection<Patch> ChangeToNorm()

@@ -138,8 +138,8 @@ namespace HttpUpdate.ManualUpdate.RuleManager
                 return true;
             }
 
-            var mtachedRet = from supportedModel in supportedModelArray where new Regex("^" + supportedModel.ToUpperInvariant().Replace("*", ".*") + "$").Match(machineModel.ToUpperInvariant().Trim()).Success select supportedModel;
-            return mtachedRet.Any();
+            var matchedModels = from supportedModel in supportedModelArray where new Regex("^" + supportedModel.ToUpperInvariant().Replace("*", ".*") + "$").Match(machineModel.ToUpperInvariant().Trim()).Success select supportedModel;
+            return matchedModels.Any();
         }
     }
 }
