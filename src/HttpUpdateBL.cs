@@ -118,8 +118,7 @@ namespace HttpUpdate
                     return ret;
                 }
 
-                Collection<string> patchUrlList = new Collection<string>();
-                patchUrlList = urlInfoManager.GetPatchConfigurationUrl(serverUrl);
+                Collection<string> patchUrlList = urlInfoManager.GetPatchConfigurationUrl(serverUrl);
                 if (patchUrlList == null || patchUrlList.Count == 0)
                 {
                     ret = false;
@@ -253,7 +252,7 @@ namespace HttpUpdate
             {
                 if(ShouldMoveFile())
                 {
-                    CopyFolder(temPath, "" + _desPathLocalSite + "");
+                    CopyFolder(temPath, _desPathLocalSite);
 
                     MetricsController.LogItem("ContactSupport", "Update", "Start");
                 }
@@ -447,7 +446,7 @@ namespace HttpUpdate
         {
             bool ret = false;
 
-            string localJudgeVersionPath = _extractPath + "\\Contact\\" + LocalInfo.GetLocalRegion() + "\\version.txt";;
+            string localJudgeVersionPath = _extractPath + "\\Contact\\" + LocalInfo.GetLocalRegion() + "\\version.txt";
 
             for (int j = 0; j < _patchInfoList.Count; j++)
             {

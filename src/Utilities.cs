@@ -21,8 +21,7 @@ namespace HttpUpdate
         try
         {
           // App Data path = PROGRAMDATA
-          var targetPath = new KnownPathManager().GetKnownPath(KnownPathManager.PathEnum.PlugInContent);
-          dataPath = targetPath;
+          dataPath = new KnownPathManager().GetKnownPath(KnownPathManager.PathEnum.PlugInContent);
         }
         catch
         {

@@ -52,8 +52,8 @@ namespace HttpUpdate.ManualUpdate
             if ((regionAttribute != null) && (regionAttribute.GetNamedItem(ConfigurationManager.CodeItem) != null) &&
                   (regionAttribute.GetNamedItem(ConfigurationManager.UrlItem) != null))
             {
-              regionList[regionAttribute.GetNamedItem(ConfigurationManager.CodeItem).Value.ToString()] =
-                  regionAttribute.GetNamedItem(ConfigurationManager.UrlItem).Value.ToString();
+              regionList[regionAttribute.GetNamedItem(ConfigurationManager.CodeItem).Value] =
+                  regionAttribute.GetNamedItem(ConfigurationManager.UrlItem).Value;
             }
           }      
         }
@@ -86,7 +86,7 @@ namespace HttpUpdate.ManualUpdate
             if ((patchAttribute != null) && (patchAttribute.GetNamedItem(ConfigurationManager.IdItem) != null) &&
                   (patchAttribute.GetNamedItem(ConfigurationManager.LastUpdateItem) != null))
             {
-              xmlList.Add(patchAttribute.GetNamedItem(ConfigurationManager.IdItem).Value.ToString());
+              xmlList.Add(patchAttribute.GetNamedItem(ConfigurationManager.IdItem).Value);
             }
           }
         }

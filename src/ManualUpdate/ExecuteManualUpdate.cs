@@ -83,8 +83,7 @@ namespace HttpUpdate.ManualUpdate
         else
         {
           // Get XML path list
-          var xmlUrlList = new Collection<string>();
-          xmlUrlList = urlInfoMgr.GetPatchConfigurationUrl(pluginProduceUrl);
+          var xmlUrlList = urlInfoMgr.GetPatchConfigurationUrl(pluginProduceUrl);
 
           if ((xmlUrlList == null) || (xmlUrlList.Count == 0))
           {
@@ -104,8 +103,7 @@ namespace HttpUpdate.ManualUpdate
             else
             {
               // Traslate patch info list to base data type(norm) for download.
-              var normPatch = new Collection<Patch>();
-              normPatch = ChangeToNorm();
+              var normPatch = ChangeToNorm();
 
               if ((normPatch == null) || (normPatch.Count == 0))
               {
