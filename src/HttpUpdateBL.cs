@@ -69,7 +69,7 @@ namespace HttpUpdate
         {
             bool ret = false;
             var utilities = new Utilities();
-            if (!utilities.IsInternetConnected() || !utilities.IsUserInAdminGroup() || utilities.IsConnectedToPaygNetwork() || !LocalInfo.GetLocalOSVersion().Equals("6.2"))
+            if (!utilities.IsInternetConnected() || !utilities.IsUserInAdminGroup() || utilities.IsConnectedToPaygNetwork() || !LocalInfo.GetLocalOSVersion().Equals(CommonString.OSVersion))
             {
                 return ret;
             }
@@ -153,7 +153,7 @@ namespace HttpUpdate
         {
             bool ret = false;
 
-            string addedProgram = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZipHelper.exe");
+            string addedProgram = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CommonString.ZipHelper);
             if (Utilities.IsPlugInPowerCord() && File.Exists(addedProgram))
             {
                 try
@@ -332,7 +332,7 @@ namespace HttpUpdate
                         }
                         else
                         {
-                            var xmlFile = fileName.LastIndexOf(".xml", StringComparison.CurrentCultureIgnoreCase);
+                            var xmlFile = fileName.LastIndexOf(CommonString.FileType, StringComparison.CurrentCultureIgnoreCase);
                             if(xmlFile != -1)
                             {
                                 var xsdValidation = new XsdValidation(fileName, VCPathManager.ContactsXSDFilePath);

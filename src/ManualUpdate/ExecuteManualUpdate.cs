@@ -140,7 +140,7 @@ namespace HttpUpdate.ManualUpdate
                 else
                 {                  
                   // To Unzip Downloaded file. It will call ziphelper.
-                  var ziphelper = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZipHelper.exe");
+                  var ziphelper = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CommonString.ZipHelper);
                   if (false == File.Exists(ziphelper))
                   {                   
                     updated = false;

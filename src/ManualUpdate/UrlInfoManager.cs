@@ -55,7 +55,7 @@ namespace HttpUpdate.ManualUpdate
 
             for (int i = 0; i < result.Count; i++)
             {
-                result[i] = patchBaseUrl + result[i] + ".xml";
+                result[i] = patchBaseUrl + result[i] + CommonString.FileType;
             }
 
             return result;

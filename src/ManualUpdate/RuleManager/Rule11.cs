@@ -36,11 +36,11 @@ namespace HttpUpdate.ManualUpdate.RuleManager
       var versionFilePath = string.Empty;
       if (patchCategory == PatchCategory.LocalSiteContactXML)
       {
-        versionFilePath = @"langregion\" + LocalInfo.GetLocalRegion() + @"\version.txt";
+        versionFilePath = CommonString.ContactXmlPath + LocalInfo.GetLocalRegion() + CommonString.RightVersionFile;
       }
       else
       {
-        versionFilePath = @"Documentation\VAIO User Guide\" + LocalInfo.GetLocalRegion() + @"\version.txt";
+        versionFilePath = CommonString.DocumentationPath + CommonString.RightManualPath + LocalInfo.GetLocalRegion() + CommonString.RightVersionFile;
       }
       var specifiedVersionFilePath = this.Information.Param1;
       if (!versionFilePath.ToUpperInvariant().Equals(specifiedVersionFilePath.ToUpperInvariant()))
@@ -53,12 +53,12 @@ namespace HttpUpdate.ManualUpdate.RuleManager
       if (patchCategory == PatchCategory.LocalSiteContactXML)
       {
         versionFullPath = this.contactXMLPath;
-        versionFullPath += @"Contact\langregion\" + LocalInfo.GetLocalRegion() + @"\version.txt";
+        versionFullPath += CommonString.ContactFolderPath + CommonString.ContactXmlPath + LocalInfo.GetLocalRegion() + CommonString.RightVersionFile;
       }
       else
       {
         versionFullPath = this.vcdBaseManualPath;
-        versionFullPath += @"VAIO User Guide\" + LocalInfo.GetLocalRegion() + @"\version.txt";
+        versionFullPath += CommonString.RightManualPath + LocalInfo.GetLocalRegion() + CommonString.RightVersionFile;
       }
      
 
